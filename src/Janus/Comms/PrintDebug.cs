@@ -1,0 +1,4 @@
+namespace Janus.Comms
+{
+    internal delegate void PrintDebug(string message);
+}

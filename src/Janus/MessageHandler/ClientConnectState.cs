@@ -1,0 +1,8 @@
+namespace Janus.MessageHandler
+{
+    internal enum ClientConnectState
+    {
+        DISCONNECTED = MessageHandlerBase.NOT_CONNECTED,
+        CONNECTED = MessageHandlerBase.CONNECTED
+    }
+}

@@ -73,22 +73,23 @@ namespace ExtenderStandIn
                 }
                 string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
                 HttpListenerResponse response = context.Response;
+                string request = context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath;
                 try
                 {
                     if (context.Request.Url.AbsolutePath == "/login")
                     {
-                        Log("POST /login");
+                        Log(request);
                         Login(body, response);
                     }
                     else if (!HasSession(context.Request.Headers["Cookie"]))
                     {
-                        Log("POST " + context.Request.Url.AbsolutePath + " (no session)");
+                        Log(request + " (no session)");
                         response.StatusCode = 302;
                         response.RedirectLocation = "/login";
                     }
                     else
                     {
-                        Answer(response, Call(body));
+                        Answer(response, Call(request, body));
                     }
                 }
                 finally
@@ -141,7 +142,7 @@ namespace ExtenderStandIn
             return false;
         }
 
-        private JObject Call(string body)
+        private JObject Call(string line, string body)
         {
             JObject request;
             try
@@ -150,13 +151,13 @@ namespace ExtenderStandIn
             }
             catch (JsonException)
             {
-                Log("POST /api (not JSON)");
+                Log(line + " (not JSON)");
                 return Error(null, -32700, "Parse error");
             }
             JToken id = request["id"];
             string method = (string)request["method"];
             JToken param = request["params"];
-            Log("POST /api " + method + (param == null ? "" : " " + param.ToString(Formatting.None)));
+            Log(line + " " + method + (param == null ? "" : " " + param.ToString(Formatting.None)));
             try
             {
                 return new JObject { { "jsonrpc", "2.0" }, { "id", id }, { "result", Invoke(method, param) } };

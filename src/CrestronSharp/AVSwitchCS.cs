@@ -1,6 +1,7 @@
 using System;
 using Crestron.SimplSharp;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Janus.Debug;
@@ -313,9 +314,9 @@ namespace CrestronSharp
         private void VWRespTimerOut(AsyncTimer firedBy)
         {
             _debug.PrintLine("VWRespTimerOut()");
-            // The null check means only the current timer acts. A timer that has been stopped and
-            // replaced does nothing if it still fires.
-            if (_vwRespTimer != null)
+            // Only the current timer acts. A timer that has been stopped and replaced does nothing
+            // if it still fires.
+            if (_vwRespTimer == firedBy)
             {
                 _vwRespTimer.Stop();
                 _vwRespTimer = null;
@@ -443,9 +444,10 @@ namespace CrestronSharp
                                     if (OutputDevices.ContainsKey(_out))
                                     {
                                         _columnCount++;
-                                        // txName is looked up by the columns value, not by any
-                                        // input field of the command.
-                                        _vwCfg = _vwCfg + "{ \"index\": " + _columnCount + ",\"rxName\": \"" + OutputDevices[_out]["deviceName"] + "\",\"txName\": \"" + InputDevices[_columns]["deviceName"] + "\",\"column\": " + _j.ToString() + ",\"row\": " + _i.ToString() + ",\"groupId\": " + OutputDevices[_out]["groupId"] + ",\"adjustment\": { \"up\": 0, \"down\": 0, \"right\": 0, \"left\": 0, \"hScale\": 0, \"vScale\": 0 },\"pos\": { \"alignment\": \"topLeft\", \"offsetX\": 0, \"offsetY\": 0, \"height\": 0, \"width\": 0}},";
+                                        // txName is the input that feeds the output now, the one
+                                        // whose groupId the cell takes.
+                                        JToken _tx = InputDevices.Values.FirstOrDefault(_input => (int)_input["groupId"] == (int)OutputDevices[_out]["groupId"]);
+                                        _vwCfg = _vwCfg + "{ \"index\": " + _columnCount + ",\"rxName\": \"" + OutputDevices[_out]["deviceName"] + "\",\"txName\": \"" + (_tx != null ? _tx["deviceName"] : "") + "\",\"column\": " + _j.ToString() + ",\"row\": " + _i.ToString() + ",\"groupId\": " + OutputDevices[_out]["groupId"] + ",\"adjustment\": { \"up\": 0, \"down\": 0, \"right\": 0, \"left\": 0, \"hScale\": 0, \"vScale\": 0 },\"pos\": { \"alignment\": \"topLeft\", \"offsetX\": 0, \"offsetY\": 0, \"height\": 0, \"width\": 0}},";
                                     }
                                     else
                                     {
@@ -558,8 +560,9 @@ namespace CrestronSharp
         }
 
         /// <summary>
-        /// Collects every known wall name into the parameter list, then detaches each wall's JToken
-        /// from its parent. The dictionary entries themselves stay in place.
+        /// Collects the name of every known wall that is active into the parameter list, then
+        /// detaches each wall's JToken from its parent, if it still has one. The dictionary
+        /// entries themselves stay in place.
         /// </summary>
         private void updateWallTimeout()
         {
@@ -569,8 +572,10 @@ namespace CrestronSharp
             {
                 foreach (string _vw in VideoWalls.Keys)
                 {
-                    addParam = addParam + "\"" + _vw + "\"" + ",";
-                    VideoWalls[_vw].Remove();
+                    if ((int)VideoWalls[_vw]["activeIndex"] > 0)
+                        addParam = addParam + "\"" + _vw + "\"" + ",";
+                    if (VideoWalls[_vw].Parent != null)
+                        VideoWalls[_vw].Remove();
                 }
             }
 

@@ -98,7 +98,7 @@ namespace CrestronSharp
 				MessageItem msgItem = new MessageItem(
 					loginRequest,
 					"login", 5000, 3);
-				loginRequest.Body = "userid=" + _username + "&passwd=" + _password;
+				loginRequest.Body = "userid=" + Uri.EscapeDataString(_username) + "&passwd=" + Uri.EscapeDataString(_password);
 				msgItem.ResponseHandler = new ResponseHandler(_onLoginResponse);
 				DELAY_BETWEEN_MESSAGES = 5000;
 				SendImmediateMessage (msgItem);
@@ -232,7 +232,8 @@ namespace CrestronSharp
 			{
 				string strOut = "";
 				string strSwitch = "SW ";
-				ushort input = _groups[(ushort)_outputs[output.Key]["groupId"]];
+				ushort input;
+				_groups.TryGetValue((ushort)_outputs[output.Key]["groupId"], out input);
 				ushort outpt = output.Key;
 				_currentState[outpt] = input;
 				strSwitch += outpt.ToString();
@@ -255,7 +256,15 @@ namespace CrestronSharp
 			string body = response.getBody ();
 			_debug.PrintLine("Response body: " + body);
 
-			JObject categories = JObject.Parse (body);
+			JObject categories;
+			try {
+				categories = JObject.Parse (body);
+			} catch (Newtonsoft.Json.JsonException) {
+				return;
+			}
+			if (categories ["result"] == null) {
+				return;
+			}
 			_inputs = new Dictionary<ushort, JToken>();
 			_outputs = new Dictionary<ushort, JToken>();
 			_videoWall = new Dictionary<string, JToken>();

@@ -54,6 +54,33 @@ namespace CrestronSharp.Tests
         }
 
         [Fact]
+        public void Login_SendsAPasswordWithFormCharactersIntact()
+        {
+            using (Rig rig = new Rig(null))
+            {
+                rig.StandIn.Stop();
+                rig.StandIn = Rig.StartStandIn(rig.Port, "p&ss=1+%");
+                rig.Switch.Initialise("127.0.0.1", (ushort)rig.Port, 10, "admin", "p&ss=1+%");
+
+                Rig.WaitFor(() => rig.Reports.Contains("Config OK"));
+            }
+        }
+
+        [Fact]
+        public void Poll_ReportsInput0ForAnOutputWhoseGroupHasNoInput()
+        {
+            using (Rig rig = new Rig(null))
+            {
+                rig.StandIn.Stop();
+                rig.StandIn = Rig.StartStandIn(rig.Port, "secret", devices => devices["config"][5]["groupId"] = 9);
+                rig.Switch.Initialise("127.0.0.1", (ushort)rig.Port, 10, "admin", "secret");
+
+                Rig.WaitFor(() => rig.Reports.Count(r => r.StartsWith("SW ")) >= 4);
+                Assert.Contains("SW 4=0; comb", rig.Reports);
+            }
+        }
+
+        [Fact]
         public void ForgottenSession_LeadsToANewLoginAndTheNextPollSucceeds()
         {
             using (Rig rig = new Rig())

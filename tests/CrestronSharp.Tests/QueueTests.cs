@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Janus.MessageHandler;
 using Xunit;
 
@@ -27,6 +28,17 @@ namespace CrestronSharp.Tests
             {
             }
 
+            public void Open()
+            {
+                OpenComms();
+                OnConnectionStatusChanged(true);
+            }
+
+            public void Drop()
+            {
+                Disconnect(false);
+            }
+
             public List<object> SendAll()
             {
                 while (_lstMessages.Count > 0) SendNextMessage();
@@ -44,6 +56,20 @@ namespace CrestronSharp.Tests
             handler.AddMessage(new MessageItem("middle", null) { Priority = 2 });
 
             Assert.Equal(new object[] { "high", "middle", "low1", "low2" }, handler.SendAll());
+        }
+
+        [Fact]
+        public void Drop_RequeuesOnlyTheMessageInFlightAfterPlainMessages()
+        {
+            Handler handler = new Handler();
+            handler.Open();
+            handler.AddMessage(new MessageItem("answered", null));
+            handler.AddMessage(new MessageItem("inFlight", null));
+            // The answer to the first sends the second.
+            handler.SendNextMessage();
+            handler.Drop();
+
+            Assert.Equal(new object[] { "inFlight" }, handler._lstMessages.Select(m => m.Message));
         }
 
         [Fact]

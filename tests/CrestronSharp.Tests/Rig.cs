@@ -49,10 +49,14 @@ namespace CrestronSharp.Tests
             lock (_reports) { _reports.Add(line); }
         }
 
-        public static ExtenderSystem StartStandIn(int port)
+        /// <summary>
+        /// change, where given, edits the devices of devices.json before the stand-in starts.
+        /// </summary>
+        public static ExtenderSystem StartStandIn(int port, string password = "secret", Action<JObject> change = null)
         {
-            string devices = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "devices.json"));
-            ExtenderSystem standIn = new ExtenderSystem(port, JObject.Parse(devices), "admin", "secret");
+            JObject devices = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "devices.json")));
+            if (change != null) change(devices);
+            ExtenderSystem standIn = new ExtenderSystem(port, devices, "admin", password);
             standIn.Start();
             return standIn;
         }

@@ -35,8 +35,9 @@ namespace CrestronSharp.Tests
                 JObject wall = JObject.Parse(rig.Sent("AddExtenderVideoWallConfig")[0]);
                 Assert.Equal("Wall1", (string)wall["name"]);
                 Assert.Equal("{\"columns\":2,\"rows\":1}", wall["layout"].ToString(Newtonsoft.Json.Formatting.None));
-                Assert.Equal(new[] { "OUT1-Lobby 1 1", "OUT2-Boardroom 1 2" },
-                    wall["mapping"].Select(c => c["rxName"] + " " + c["row"] + " " + c["column"]));
+                // Each cell's source is the input that feeds its output now.
+                Assert.Equal(new[] { "OUT1-Lobby IN1-BluRay 1 1", "OUT2-Boardroom IN1-BluRay 1 2" },
+                    wall["mapping"].Select(c => c["rxName"] + " " + c["txName"] + " " + c["row"] + " " + c["column"]));
             }
         }
 
@@ -46,12 +47,17 @@ namespace CrestronSharp.Tests
             using (Rig rig = RigWithWall())
             {
                 rig.Switch.AddTobuffer("VW change Wall1 2;", "vw");
-                Rig.WaitFor(() => rig.Sent("UpdateExtenderVideoWallTxSetting").Count == 2);
+                Rig.WaitFor(() => rig.Sent("SetActiveVideoWallConfig").Count == 2);
+                // A second change before the next poll is refreshed too.
+                rig.Switch.AddTobuffer("VW change Wall1 1;", "vw");
+                Rig.WaitFor(() => rig.Sent("SetActiveVideoWallConfig").Count == 3);
 
                 Assert.Equal(new[] {
                     "{\"id\":0,\"row\":1,\"column\":1,\"txName\":\"IN2-Laptop\",\"groupId\":2}",
                     "{\"id\":0,\"row\":1,\"column\":2,\"txName\":\"IN2-Laptop\",\"groupId\":2}" },
-                    rig.Sent("UpdateExtenderVideoWallTxSetting"));
+                    rig.Sent("UpdateExtenderVideoWallTxSetting").Take(2));
+                // Wall1 is off, and the refreshes keep it off.
+                Assert.Equal(new[] { "[\"\"]", "[\"\"]" }, rig.Sent("SetActiveVideoWallConfig").Skip(1));
             }
         }
 

@@ -340,7 +340,7 @@ namespace Janus.MessageHandler
             _debug.PrintLine("Sending: " + msg.Message);
             // The retry list is reset only after a completed block or an unblocked message, so an
             // unfinished block keeps every part for resending.
-            if (_currentMessage != null && (_currentMessage.TagBlock == BlockTagsType.BLOCKEND || _currentMessage.TagBlock == BlockTagsType.NONE))
+            if (_currentMessage != null && (_currentMessage.TagBlock == BlockTagsType.BLOCKEND || _currentMessage.TagBlock == BlockTagsType.NONE || _currentMessage.TagBlock == BlockTagsType.SINGLE))
             {
                 _lstRetry.Clear();
             } //clear out all message that have been blocks unless it's an incomplete block 

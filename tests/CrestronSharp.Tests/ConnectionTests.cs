@@ -56,26 +56,17 @@ namespace CrestronSharp.Tests
         [Fact]
         public void Login_SendsAPasswordWithFormCharactersIntact()
         {
-            using (Rig rig = new Rig(null))
+            using (Rig rig = new Rig("p&ss=1+%", "p&ss=1+%"))
             {
-                rig.StandIn.Stop();
-                rig.StandIn = Rig.StartStandIn(rig.Port, "p&ss=1+%");
-                rig.Switch.Initialise("127.0.0.1", (ushort)rig.Port, 10, "admin", "p&ss=1+%");
-
-                Rig.WaitFor(() => rig.Reports.Contains("Config OK"));
+                Assert.Contains("Config OK", rig.Reports);
             }
         }
 
         [Fact]
         public void Poll_ReportsInput0ForAnOutputWhoseGroupHasNoInput()
         {
-            using (Rig rig = new Rig(null))
+            using (Rig rig = new Rig(change: devices => devices["config"][5]["groupId"] = 9))
             {
-                rig.StandIn.Stop();
-                rig.StandIn = Rig.StartStandIn(rig.Port, "secret", devices => devices["config"][5]["groupId"] = 9);
-                rig.Switch.Initialise("127.0.0.1", (ushort)rig.Port, 10, "admin", "secret");
-
-                Rig.WaitFor(() => rig.Reports.Count(r => r.StartsWith("SW ")) >= 4);
                 Assert.Contains("SW 4=0; comb", rig.Reports);
             }
         }

@@ -23,11 +23,12 @@ namespace CrestronSharp.Tests
         private readonly List<string> _reports = new List<string>();
 
         /// <summary>
-        /// With a null password Initialise is left to the test.
+        /// With a null password Initialise is left to the test. The stand-in takes standInPassword
+        /// and the devices of StartStandIn.
         /// </summary>
-        public Rig(string password = "secret")
+        public Rig(string password = "secret", string standInPassword = "secret", Action<JObject> change = null)
         {
-            StandIn = StartStandIn(Port);
+            StandIn = StartStandIn(Port, standInPassword, change);
             Switch.ConnectionStatusDelegate = str => Report("Status " + str);
             Switch.ConnectionStateDelegate = value => Report("State " + value);
             Switch.ConfigurationStatusDelegate = str => Report("Config " + str);
@@ -36,7 +37,7 @@ namespace CrestronSharp.Tests
             Switch.SwitchFeedbackDelegate = (str1, str2) => Report(str1 + " " + str2);
             if (password == null) return;
             Switch.Initialise("127.0.0.1", (ushort)Port, 10, "admin", password);
-            if (password == "secret") WaitFor(() => Reports.Count(r => r.StartsWith("SW ")) >= 4);
+            if (password == standInPassword) WaitFor(() => Reports.Count(r => r.StartsWith("SW ")) >= 4);
         }
 
         public List<string> Reports

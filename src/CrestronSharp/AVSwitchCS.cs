@@ -415,9 +415,9 @@ namespace CrestronSharp
                         int _stretch = Convert.ToInt16(_arrCmd[5]);
                         string[] _arrChOutParam = _arrCmd[6].Split(new[] { ',' });
                         string _vwName = _arrCmd[2].Replace(" ", "");
-                        UInt16 _columnCount = 0;
+                        UInt16 _cellIndex = 0;
 
-                        UInt16 _tableCnt = 0;
+                        UInt16 _outputIndex = 0;
                         // A duplicate name returns "", which also discards any commands still
                         // buffered behind it.
                         if (VideoWalls.ContainsKey(_vwName))
@@ -436,18 +436,18 @@ namespace CrestronSharp
                                 // The outputs are consumed row by row. The list must hold at least
                                 // rows×columns entries, or the index goes past the array and the
                                 // exception path clears the buffer.
-                                if (_arrChOutParam[_tableCnt] != null)
+                                if (_arrChOutParam[_outputIndex] != null)
                                 {
 
-                                    UInt16 _out = (UInt16)Convert.ToInt16(_arrChOutParam[_tableCnt]);
+                                    UInt16 _out = (UInt16)Convert.ToInt16(_arrChOutParam[_outputIndex]);
 
                                     if (OutputDevices.ContainsKey(_out))
                                     {
-                                        _columnCount++;
+                                        _cellIndex++;
                                         // txName is the input that feeds the output now, the one
                                         // whose groupId the cell takes.
                                         JToken _tx = InputDevices.Values.FirstOrDefault(_input => (int)_input["groupId"] == (int)OutputDevices[_out]["groupId"]);
-                                        _vwCfg = _vwCfg + "{ \"index\": " + _columnCount + ",\"rxName\": \"" + OutputDevices[_out]["deviceName"] + "\",\"txName\": \"" + (_tx != null ? _tx["deviceName"] : "") + "\",\"column\": " + _j.ToString() + ",\"row\": " + _i.ToString() + ",\"groupId\": " + OutputDevices[_out]["groupId"] + ",\"adjustment\": { \"up\": 0, \"down\": 0, \"right\": 0, \"left\": 0, \"hScale\": 0, \"vScale\": 0 },\"pos\": { \"alignment\": \"topLeft\", \"offsetX\": 0, \"offsetY\": 0, \"height\": 0, \"width\": 0}},";
+                                        _vwCfg = _vwCfg + "{ \"index\": " + _cellIndex + ",\"rxName\": \"" + OutputDevices[_out]["deviceName"] + "\",\"txName\": \"" + (_tx != null ? _tx["deviceName"] : "") + "\",\"column\": " + _j.ToString() + ",\"row\": " + _i.ToString() + ",\"groupId\": " + OutputDevices[_out]["groupId"] + ",\"adjustment\": { \"up\": 0, \"down\": 0, \"right\": 0, \"left\": 0, \"hScale\": 0, \"vScale\": 0 },\"pos\": { \"alignment\": \"topLeft\", \"offsetX\": 0, \"offsetY\": 0, \"height\": 0, \"width\": 0}},";
                                     }
                                     else
                                     {
@@ -460,7 +460,7 @@ namespace CrestronSharp
                                     _debug.PrintLine("NO OUTPUT");
                                     return "";
                                 }
-                                _tableCnt++;
+                                _outputIndex++;
                             }
 
                         }
@@ -493,7 +493,7 @@ namespace CrestronSharp
                         // sends 6 UpdateExtenderVideoWallTxSetting messages, each starting the
                         // refresh timer again.
                         int _rows = (int)VideoWalls[_vwName]["layout"]["rows"];
-                        int _pages = (int)VideoWalls[_vwName]["layout"]["columns"];
+                        int _columns = (int)VideoWalls[_vwName]["layout"]["columns"];
                         string _txName = (string)InputDevices[_in]["deviceName"];
                         int _groupId = (int)InputDevices[_in]["groupId"];
 
@@ -501,7 +501,7 @@ namespace CrestronSharp
 
                         for (int _i = 1; _i <= _rows; _i++)
                         {
-                            for (int _j = 1; _j <= _pages; _j++)
+                            for (int _j = 1; _j <= _columns; _j++)
                             {
                                 string desc = "{\"id\": " + VideoWalls[_vwName]["id"] + ",\"row\": " + _i + ",\"column\": " + _j + ", \"txName\": \"" + _txName + "\",\"groupId\": " + _groupId + "}";
                                 string _msg = "{\"jsonrpc\": \"2.0\",\"id\": \"20\",\"method\": \"APIAutoAVSetting.UpdateExtenderVideoWallTxSetting\",\"params\": " + desc + "}";

@@ -290,7 +290,7 @@ namespace CrestronSharp
         private void DefaultCallback(HTTPResp response)
         {
             _debug.PrintLine("Default callback");
-            string resp = response.getBody();
+            response.getBody();
         }
 
         /// <summary>
@@ -300,7 +300,7 @@ namespace CrestronSharp
         private void vwCallback(HTTPResp response)
         {
             _debug.PrintLine("Videowall callback");
-            string resp = response.getBody();
+            response.getBody();
             if (_vwRespTimer != null)
             {
                 _vwRespTimer.Stop();

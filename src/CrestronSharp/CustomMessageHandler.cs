@@ -256,25 +256,25 @@ namespace CrestronSharp
 			string body = response.getBody ();
 			_debug.PrintLine("Response body: " + body);
 
-			JObject categories;
+			JObject reply;
 			try {
-				categories = JObject.Parse (body);
+				reply = JObject.Parse (body);
 			} catch (Newtonsoft.Json.JsonException) {
 				return;
 			}
-			if (categories ["result"] == null) {
+			if (reply ["result"] == null) {
 				return;
 			}
 			_inputs = new Dictionary<ushort, JToken>();
 			_outputs = new Dictionary<ushort, JToken>();
 			_videoWall = new Dictionary<string, JToken>();
-			if (categories ["result"] ["config"] != null) {
-				foreach (var category in categories["result"]["config"]) {
-					string deviceName = (string)category ["deviceName"];
-					int groupId = (int)category ["groupId"];
+			if (reply ["result"] ["config"] != null) {
+				foreach (var device in reply["result"]["config"]) {
+					string deviceName = (string)device ["deviceName"];
+					int groupId = (int)device ["groupId"];
 					if (deviceName.StartsWith ("IN", StringComparison.Ordinal)) {
 						ushort input = GetNumber (2, deviceName);
-						_inputs [input] = category;
+						_inputs [input] = device;
 						string input_alias = GetName(deviceName);
 						_inputs [input]["friendlyName"] = input_alias;
 						SetInputName (input, input_alias);
@@ -282,7 +282,7 @@ namespace CrestronSharp
 					} 
 					else if (deviceName.StartsWith ("OUT", StringComparison.Ordinal)) {
 						ushort output = GetNumber(3, deviceName);
-						_outputs [output] = category;
+						_outputs [output] = device;
 						string output_alias = GetName(deviceName);
 						_outputs [output]["friendlyName"] = output_alias;
 						SetOutputName (output, output_alias);
@@ -299,11 +299,11 @@ namespace CrestronSharp
 				}
 			}
 
-			if (categories ["result"] ["videoWall"] != null) {
+			if (reply ["result"] ["videoWall"] != null) {
 	            
-				foreach (var category in categories["result"]["videoWall"]) {
-					_debug.PrintLine("handle_pollReceived -> videoWall" + category ["name"]);
-					_videoWall [(string)category ["name"]] = category;
+				foreach (var wall in reply["result"]["videoWall"]) {
+					_debug.PrintLine("handle_pollReceived -> videoWall" + wall ["name"]);
+					_videoWall [(string)wall ["name"]] = wall;
 				}
 			}
 			GetStatus();

@@ -210,8 +210,7 @@ namespace CrestronSharp
 				_debug.PrintLine("name {0} GetNumber {1} start {2} dashPos {3}", name, num, start, dashPos);
 				return (ushort)int.Parse(num);
 			}
-			string num1 = name.Substring(start);
-			return (ushort)int.Parse(num1);
+			return (ushort)int.Parse(name.Substring(start));
 		}
 
 		private string GetName(string name)
@@ -219,8 +218,7 @@ namespace CrestronSharp
 			int dashPos = name.IndexOf("-");
 			if (dashPos > 0)
 			{
-				string alias = name.Substring(dashPos + 1);
-				return alias;
+				return name.Substring(dashPos + 1);
 			}
 			return name;
 		}
@@ -230,16 +228,10 @@ namespace CrestronSharp
 			_currentState = new Dictionary<ushort, ushort>();
 			foreach (KeyValuePair<ushort, JToken> output in _outputs)
 			{
-				string strOut = "";
-				string strSwitch = "SW ";
 				ushort input;
-				_groups.TryGetValue((ushort)_outputs[output.Key]["groupId"], out input);
-				ushort outpt = output.Key;
-				_currentState[outpt] = input;
-				strSwitch += outpt.ToString();
-				strSwitch = strSwitch + "=" + input.ToString();
-				strOut = strOut + strSwitch + ";";
-				_parent.SwitchFeedbackDelegate(strOut, "comb");
+				_groups.TryGetValue((ushort)output.Value["groupId"], out input);
+				_currentState[output.Key] = input;
+				_parent.SwitchFeedbackDelegate("SW " + output.Key + "=" + input + ";", "comb");
 			}
 			_parent.OutputDevices = _outputs;
 			_parent.InputDevices = _inputs;

@@ -140,7 +140,7 @@ namespace CrestronSharp
 				_pollTimer.Stop();
 				_pollTimer = null; 
 			}
-			_PollTimeOut();
+			SendPoll();
 		}
 
 		protected override void OnHttpRedirect (MessageItem lastSent, HTTPResp response)
@@ -178,7 +178,7 @@ namespace CrestronSharp
 		}
 		#endregion
 
-		private void _PollTimeOut()
+		private void SendPoll()
 		{
 			_debug.PrintLine("SendMessage GetExtenderSetting");
 			SendMessage(
@@ -188,7 +188,7 @@ namespace CrestronSharp
 
 		public void Reinitialise()
 		{
-			_PollTimeOut();
+			SendPoll();
 		}
 
 		private void SetInputName(ushort input, string name)

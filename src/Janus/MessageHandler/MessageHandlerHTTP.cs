@@ -75,7 +75,7 @@ namespace Janus.MessageHandler
 
 			int responseCode = response.StatusCode;
 			NetworkResponseReceived ();
-			switch ((int)Math.Floor((double)(responseCode / 100))) {
+			switch (responseCode / 100) {
 			case 1:
 				// 1XX Informational/Connection (hardly ever used)
 			case 2:

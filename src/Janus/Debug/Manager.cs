@@ -252,7 +252,7 @@ namespace Janus.Debug
 		            {
 	                    if (command[1] == "-all")
 	                    {
-	                        string[] loggerNames = Instance._allPrinters.Keys.Select(s => s).ToArray();
+	                        string[] loggerNames = Instance._allPrinters.Keys.ToArray();
 	                        if (command[2] == "-on")
 	                        {
 	                            foreach (string loggerName in loggerNames)

@@ -262,9 +262,8 @@ namespace Janus.MessageHandler
                 // The queue holds its own copy so later changes by the caller do not alter what is
                 // sent.
                 MessageItem mi = new MessageItem(msgItm); //keep copy of msgItm
-                int x = mi.Priority;
                 int i = _lstMessages.Count;
-                while (i > 0 && x > _lstMessages.ElementAt(i - 1).Priority) i--; //find our spot at the end of the list
+                while (i > 0 && mi.Priority > _lstMessages.ElementAt(i - 1).Priority) i--; //find our spot at the end of the list
                 mi.markAsQueued();
                 _lstMessages.Insert(i, mi);
 

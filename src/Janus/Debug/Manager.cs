@@ -229,12 +229,12 @@ namespace Janus.Debug
 
 				if (command != null)
 				{
-		            string x = "";
+		            string commandText = "";
 		            foreach (string s in command)
 		            {
-		                x += " " + s;
+		                commandText += " " + s;
 		            }
-		            ConsoleOut("Debug console command:" + x);
+		            ConsoleOut("Debug console command:" + commandText);
 
 		            if (command.Length == 2)
 		            {

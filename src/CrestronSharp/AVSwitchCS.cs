@@ -560,26 +560,22 @@ namespace CrestronSharp
         }
 
         /// <summary>
-        /// Collects the name of every known wall that is active into the parameter list, then
-        /// detaches each wall's JToken from its parent, if it still has one. The dictionary
-        /// entries themselves stay in place.
+        /// Detaches each wall's JToken from its parent, if it still has one, then sends the walls
+        /// that are active, as VideoWallSendEnable picks them. The dictionary entries themselves
+        /// stay in place.
         /// </summary>
         private void updateWallTimeout()
         {
-            string addParam = "";
-
             if (VideoWalls.Count > 0)
             {
                 foreach (string _vw in VideoWalls.Keys)
                 {
-                    if ((int)VideoWalls[_vw]["activeIndex"] > 0)
-                        addParam = addParam + "\"" + _vw + "\"" + ",";
                     if (VideoWalls[_vw].Parent != null)
                         VideoWalls[_vw].Remove();
                 }
             }
 
-            VideoWallSendEnable(addParam);
+            VideoWallSendEnable("");
         }
 
         private void VideoWallSendEnable(string addParam)
